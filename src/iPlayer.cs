@@ -185,11 +185,10 @@ namespace iPlayer
             {
                 return;
             }
-            // An empty path only records an error; on iOS the native player is still asked to play
-            // it.
             if (string.IsNullOrEmpty(_path))
             {
                 _error = "video path is null";
+                return;
             }
             if (Application.platform == RuntimePlatform.IPhonePlayer)
             {

@@ -61,6 +61,15 @@ namespace iPlayer.Tests
         }
 
         [Fact]
+        public void PlayWithNoPathStartsNothing()
+        {
+            var player = new iPlayer();
+            player.play();
+            Assert.Equal("video path is null", player.Error);
+            Assert.False(player.IsPlay);
+        }
+
+        [Fact]
         public void PlayShowsTheVideoFlippedOnMaterialsAddedBeforeAndAfter()
         {
             var before = new Material();
