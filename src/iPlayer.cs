@@ -76,7 +76,7 @@ namespace iPlayer
             meterialList.Add(m);
             // A material added before the texture exists gets it later, when UpdateTexture first
             // finds the video ready.
-            if (_isplay)
+            if (_texture)
             {
                 m.mainTexture = _texture;
                 m.mainTextureScale = new Vector2(1f, -1f);
@@ -88,6 +88,7 @@ namespace iPlayer
         public void removeMaterial(Material m)
         {
             meterialList.Remove(m);
+            m.mainTexture = null;
             m.mainTextureScale = new Vector2(1f, 1f);
             m.mainTextureOffset = new Vector2(0f, 0f);
         }

@@ -107,6 +107,9 @@ namespace iPlayer.Tests
             player.UpdateTexture();
             player.pause();
             Assert.False(player.IsPlay);
+            var added = new Material();
+            player.addMaterial(added);
+            Assert.Same(player.OutPutTexture, added.mainTexture);
             player.UpdateTexture();
             Assert.Equal(0.1f, player.CurrentTime);
             player.play();
@@ -146,6 +149,7 @@ namespace iPlayer.Tests
             var player = Play(Video(8, 4, 3), kept);
             player.addMaterial(removed);
             player.removeMaterial(removed);
+            Assert.Null(removed.mainTexture);
             Assert.Equal(new Vector2(1f, 1f), removed.mainTextureScale);
             Assert.Equal(new Vector2(0f, 0f), removed.mainTextureOffset);
             player.stop();
