@@ -69,11 +69,11 @@ namespace iPlayer
         private bool _isFinished;
         private bool _isready;
         private int textureID;
-        private System.Collections.ArrayList meterialList = new System.Collections.ArrayList();
+        private System.Collections.ArrayList materialList = new System.Collections.ArrayList();
 
         public void addMaterial(Material m)
         {
-            meterialList.Add(m);
+            materialList.Add(m);
             // A material added before the texture exists gets it later, when UpdateTexture first
             // finds the video ready.
             if (_texture)
@@ -87,7 +87,7 @@ namespace iPlayer
 
         public void removeMaterial(Material m)
         {
-            meterialList.Remove(m);
+            materialList.Remove(m);
             m.mainTexture = null;
             m.mainTextureScale = new Vector2(1f, 1f);
             m.mainTextureOffset = new Vector2(0f, 0f);
@@ -225,7 +225,7 @@ namespace iPlayer
             {
                 p_stop();
             }
-            foreach (Material m in meterialList)
+            foreach (Material m in materialList)
             {
                 m.mainTexture = null;
                 m.mainTextureScale = new Vector2(1f, 1f);
@@ -265,7 +265,7 @@ namespace iPlayer
                         if (!_texture)
                         {
                             _texture = new Texture2D(_width, _height, TextureFormat.ARGB32, false);
-                            foreach (Material m in meterialList)
+                            foreach (Material m in materialList)
                             {
                                 m.mainTexture = _texture;
                                 // A scale of -1 with an offset of 1 flips the image vertically.
